@@ -1,6 +1,5 @@
 using System;
 using Sage.Diagnostics;
-using Sage.UI.HelpProvider;
 
 namespace Sage.UI.AppShell
 {

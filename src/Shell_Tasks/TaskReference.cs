@@ -3,6 +3,7 @@ using System.Collections;
 using System.Xml;
 using System.IO;
 using System.Xml.XPath;
+using Sage.Activation;
 using Sage.Diagnostics;
 using Sage.Xml;
 
