@@ -1,10 +1,12 @@
+using System;
+
 namespace Sage.UI.AppShell
 {
 	internal partial class TaskStateManager
 	{
 		/// <summary>
-		/// Records a changer's vote on a state: a changer that sets the state false vetoes it
-		/// until it sets it true again; one vote per changer and state.
+		/// Records a changer's vote on a state: a changer that sets the state false vetoes it,
+		/// with its reason, until it sets it true again; one vote per changer and state.
 		/// </summary>
 		/// <param name="changer">The object making the change.</param>
 		/// <param name="value">The changer's vote.</param>
@@ -12,27 +14,26 @@ namespace Sage.UI.AppShell
 		/// <param name="reason">The reason for the change.</param>
 		private void SetState(object changer, bool value, byte state, string reason)
 		{
-			TaskStateInfo old = (TaskStateInfo)_StateVotes[changer];
-			byte oldState = old == null ? (byte)(ENABLED_STATE | VISIBLE_STATE) : old.State;
-			byte newState = value ? (byte)(oldState | state) : (byte)(oldState & ~state);
+			object vote = Tuple.Create(changer, state);
+			bool vetoed = _StateVotes.Contains(vote);
 			int veto = state == ENABLED_STATE ? ENABLED_VETO : VISIBLE_VETO;
 
-			if ((oldState & state) != 0 && (newState & state) == 0)
+			if (value)
 			{
-				_vetoCount[veto]++;
-			}
-			else if ((oldState & state) == 0 && (newState & state) != 0)
-			{
-				_vetoCount[veto]--;
-			}
-
-			if (newState == (ENABLED_STATE | VISIBLE_STATE))
-			{
-				_StateVotes.Remove(changer);
+				if (vetoed)
+				{
+					_vetoCount[veto]--;
+					_StateVotes.Remove(vote);
+				}
 			}
 			else
 			{
-				_StateVotes[changer] = new TaskStateInfo(newState, value && old != null ? old.Reason : reason);
+				if (!vetoed)
+				{
+					_vetoCount[veto]++;
+				}
+				// The vote keeps the other state's bit: it vetoes only this state.
+				_StateVotes[vote] = new TaskStateInfo((byte)((ENABLED_STATE | VISIBLE_STATE) & ~state), reason);
 			}
 		}
 	}
