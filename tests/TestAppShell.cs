@@ -39,7 +39,7 @@ namespace Sage.UI.AppShell.Tests
 			Folder = Path.Combine(Path.GetTempPath(), "tsShellTasksTests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Folder);
 			PathRegistrar.RegisterPath("Data", Folder);
-			_info.ConfigName = "tsShellTasksTests" + Guid.NewGuid().ToString("N");
+			_info.ConfigName = Path.Combine("tsShellTasksTests", Guid.NewGuid().ToString("N"));
 			_info.BaseSharedConfigPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config");
 			_info.HelpFile = "AppShell.chm";
 		}
