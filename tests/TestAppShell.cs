@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 
 using Sage.Configuration;
@@ -76,7 +75,6 @@ namespace Sage.UI.AppShell.Tests
 		#region IImageManager, IGlobalDataStore, IContentWindows
 		public int AddIconsToImageList(string key, IntPtr smallIcon, IntPtr largeIcon)
 		{
-			Icon.FromHandle(smallIcon).Dispose();
 			return AddIconToImageList(key, largeIcon);
 		}
 
