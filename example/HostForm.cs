@@ -71,13 +71,21 @@ namespace Sage.UI.AppShell.Example
 		#endregion
 
 		#region IAppShell
+		/// <summary>The AppShell's identifier.</summary>
 		public string ID { get { return "Example"; } }
+		/// <summary>The main window's handle.</summary>
 		public int WindowHandle { get { return Handle.ToInt32(); } }
+		/// <summary>The form keeps the image lists.</summary>
 		public IImageManager ImageManager { get { return this; } }
+		/// <summary>A message board with no responders.</summary>
 		public MessageBoard LocalMessageBoard { get { return _board; } }
+		/// <summary>The form keeps the global data.</summary>
 		public IGlobalDataStore GlobalDataStore { get { return this; } }
+		/// <summary>The form's application information properties.</summary>
 		public INamedProperty ApplicationInfo { get { return new PropertyResolver(this); } }
+		/// <summary>The form shows the content windows.</summary>
 		public IContentWindows ContentWindows { get { return this; } }
+		/// <summary>No theme.</summary>
 		public ITheme Theme { get { return null; } }
 
 		/// <summary>
