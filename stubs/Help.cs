@@ -1,5 +1,5 @@
-// Stand-in for the maker's Sage.UI.Help library: a help provider component that hands help files
-// and pages on to WinForms' own HelpProvider.
+// Stand-in for the maker's Sage.UI.Help library: a help provider component that opens the form's
+// help file at the page of the control that help is requested on, through WinForms' Help.ShowHelp.
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
@@ -11,10 +11,7 @@ namespace Sage.UI.Help
 	/// </summary>
 	public class HelpProvider : Component
 	{
-		private readonly System.Windows.Forms.HelpProvider _provider = new System.Windows.Forms.HelpProvider();
 		private readonly Hashtable _helpPages = new Hashtable();
-		private string _formHelpFile;
-		private string _formHelpTopicPage;
 		private Form _parent;
 
 		/// <summary>
@@ -26,8 +23,8 @@ namespace Sage.UI.Help
 		}
 
 		/// <summary>
-		/// Sets the help file of a control; null keeps the form's help file. WinForms' provider
-		/// holds one help file, so another file becomes the form's.
+		/// Sets the help file of a control; null keeps the form's help file. This provider holds one
+		/// help file, so another file becomes the form's.
 		/// </summary>
 		public void SetHelpFile(Control control, string helpFile)
 		{
@@ -40,49 +37,52 @@ namespace Sage.UI.Help
 		/// <summary>Sets the help page of a control.</summary>
 		public void SetHelpPage(Control control, string page)
 		{
+			if (!_helpPages.Contains(control))
+			{
+				control.HelpRequested += OnHelpRequested;
+			}
 			_helpPages[control] = page;
-			Apply();
 		}
 
 		/// <summary>The form's help file.</summary>
-		public string FormHelpFile
-		{
-			get { return _formHelpFile; }
-			set { _formHelpFile = value; Apply(); }
-		}
+		public string FormHelpFile { get; set; }
 
 		/// <summary>The form's help page.</summary>
-		public string FormHelpTopicPage
-		{
-			get { return _formHelpTopicPage; }
-			set { _formHelpTopicPage = value; Apply(); }
-		}
+		public string FormHelpTopicPage { get; set; }
 
 		/// <summary>The form whose help this is.</summary>
 		public Form Parent
 		{
 			get { return _parent; }
-			set { _parent = value; Apply(); }
+			set
+			{
+				if (_parent != null)
+				{
+					_parent.HelpRequested -= OnHelpRequested;
+				}
+				_parent = value;
+				if (_parent != null)
+				{
+					_parent.HelpRequested += OnHelpRequested;
+				}
+			}
 		}
 
 		/// <summary>
-		/// Hands each control's help on to the WinForms provider.
+		/// Opens the help file at the page of the control, or of the form; with no page, the help file itself.
 		/// </summary>
-		private void Apply()
+		private void OnHelpRequested(object sender, HelpEventArgs e)
 		{
-			_provider.HelpNamespace = _formHelpFile;
-			foreach (DictionaryEntry entry in _helpPages)
+			string page = sender == _parent ? FormHelpTopicPage : (string)_helpPages[sender];
+			if (page == null)
 			{
-				Control control = (Control)entry.Key;
-				_provider.SetHelpKeyword(control, (string)entry.Value);
-				_provider.SetHelpNavigator(control, HelpNavigator.Topic);
-				_provider.SetShowHelp(control, true);
+				System.Windows.Forms.Help.ShowHelp((Control)sender, FormHelpFile);
 			}
-			if (_parent != null && _formHelpTopicPage != null)
+			else
 			{
-				_provider.SetHelpKeyword(_parent, _formHelpTopicPage);
-				_provider.SetShowHelp(_parent, true);
+				System.Windows.Forms.Help.ShowHelp((Control)sender, FormHelpFile, page);
 			}
+			e.Handled = true;
 		}
 	}
 }

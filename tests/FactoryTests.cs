@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 
 using Sage.UI.Themes;
@@ -82,8 +83,13 @@ namespace Sage.UI.AppShell.Tests
 				Button ok = (Button)Helpers.Find(dialog, c => c.Text == "&OK");
 				Assert.False(ok.Enabled);
 				Assert.Equal(FlatStyle.Flat, ok.FlatStyle);
-				Helpers.Find(dialog, c => c is TextBox).Text = "http://www.example.com/";
+				Control address = Helpers.Find(dialog, c => c is TextBox);
+				address.Text = "http://www.example.com/";
 				Assert.True(ok.Enabled);
+				Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", Helpers.WriteScript(_host, "viewer.sh"));
+				typeof(Control).GetMethod("OnHelpRequested", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(address, new object[] { new HelpEventArgs(Point.Empty) });
+				Assert.EndsWith("|" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AppShell.chm") + "::/AppShell_AddWebLink_AddressTextBox.htm", Helpers.ScriptOutput(_host));
+				Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", null);
 				ok.PerformClick();
 			});
 			Assert.Equal("http://www.example.com/", ((WebLinkTask)task.ReferencedTask).Document);
