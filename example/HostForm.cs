@@ -206,7 +206,7 @@ namespace Sage.UI.AppShell.Example
 			{
 				IUserSelectTaskFactory current = creator;
 				creator.Initialize(this);
-				_small.Images.Add(creator.TaskTypeDescription, Icon.FromHandle(creator.TaskIcon).ToBitmap());
+				AddIconToImageList(creator.TaskTypeDescription, creator.TaskIcon);
 				menu.MenuItems.Add(creator.TaskTypeDescription + "...", delegate
 				{
 					ListViewGroup group = SelectedGroup();
