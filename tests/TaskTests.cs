@@ -89,11 +89,22 @@ namespace Sage.UI.AppShell.Tests
 		public void Job3_CloneIsACopyWithANewId()
 		{
 			ITaskReference task = Helpers.Create(_host, Helpers.TaskXml("DisabledTask", "ShortName=\"Payroll\" LongName=\"Run payroll\""));
+			Assert.True(task.Enabled);
 			BaseTask copy = (BaseTask)((TaskReference)task).Clone();
 			Assert.NotSame(task.ReferencedTask, copy);
 			Assert.NotEqual(task.ReferencedTask.ID, copy.ID);
 			Assert.Equal("Payroll", copy.ShortName);
 			Assert.Equal(task.ReferencedTask.Xml.Replace(task.ReferencedTask.ID, copy.ID), copy.Xml);
+
+			int enabledChanges = 0;
+			task.EnabledChanged += delegate { enabledChanges++; };
+			copy.SetEnabled(this, false, "Copy only");
+			copy.SetPropertyValue("LongName", "Copy");
+			copy.AppendPolicy(new TestPolicy());
+			Assert.True(task.Enabled);
+			Assert.Equal(0, enabledChanges);
+			Assert.Equal("Run payroll", task.LongName);
+			Assert.DoesNotContain("TaskPolicies", task.Xml);
 		}
 
 		[Fact]

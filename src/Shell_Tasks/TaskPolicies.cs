@@ -37,6 +37,16 @@ namespace Sage.UI.AppShell
 		}
 
 		/// <summary>
+		/// Creates a collection that holds the same policies
+		/// </summary>
+		public TaskPoliciesCollection Copy()
+		{
+			TaskPoliciesCollection copy = new TaskPoliciesCollection();
+			copy._policies.AddRange(_policies);
+			return copy;
+		}
+
+		/// <summary>
 		/// Clears all policies from the collection
 		/// </summary>
 		public void Clear()

@@ -61,6 +61,17 @@ namespace Sage.UI.AppShell
 			SetState(changer, visibleVal, VISIBLE_STATE, reason);
 		}
 
+		/// <summary>
+		/// Creates a state manager that starts with the same votes.
+		/// </summary>
+		public TaskStateManager Copy()
+		{
+			TaskStateManager copy = new TaskStateManager();
+			copy._vetoCount = (int[])_vetoCount.Clone();
+			copy._StateVotes = (Hashtable)_StateVotes.Clone();
+			return copy;
+		}
+
         public IList DisabledReasons
         {
             get

@@ -441,6 +441,13 @@ namespace Sage.UI.AppShell
 			
 			copy._shortName = string.Copy(_shortName);
 
+			//	The copy keeps its own state, policies, properties and listeners
+			copy._realTaskStateManager = StateManager.Copy();
+			copy._policies = _policies.Copy();
+			copy._propertyInfo = new Sage.Reflection.PropertyResolver((object)copy);
+			copy.VisibleChanged = null;
+			copy.EnabledChanged = null;
+
 			copy.CloneTask(this);
 			// return the clone.
 			return copy;
