@@ -584,7 +584,10 @@ namespace Sage.UI.AppShell
         /// </summary>
         public static void ClearActiveTasks()
         {
-            _activeTasks.Clear();
+            lock (_activeTasks)
+            {
+                _activeTasks.Clear();
+            }
         }
 
         #region Private members
@@ -678,7 +681,7 @@ namespace Sage.UI.AppShell
             // Store the task so we don't create it again
             lock (_activeTasks)
             {
-                _activeTasks.Add(((ITaskReference)reference).ReferencedTask.ID, ((ITaskReference)reference).ReferencedTask);
+                _activeTasks[((ITaskReference)reference).ReferencedTask.ID] = ((ITaskReference)reference).ReferencedTask;
             }
 
             return reference;

@@ -129,13 +129,15 @@ namespace Sage.UI.AppShell
         public override ITask SelectTask(IntPtr parentWindowHandle)
         {
             ITask retVal = null;
-            AddWebLinkForm dlg = new AddWebLinkForm(_appshell);
-            Win32Window parent = new Win32Window((int)parentWindowHandle);
-            if (dlg.ShowDialog(parent) == DialogResult.OK)
+            using (AddWebLinkForm dlg = new AddWebLinkForm(_appshell))
             {
-                WebLinkTask task = new WebLinkTask();
-                task.Initialize(_appshell, dlg.URL);
-                retVal = new TaskReference(task);
+                Win32Window parent = new Win32Window((int)parentWindowHandle);
+                if (dlg.ShowDialog(parent) == DialogResult.OK)
+                {
+                    WebLinkTask task = new WebLinkTask();
+                    task.Initialize(_appshell, dlg.URL);
+                    retVal = new TaskReference(task);
+                }
             }
             return retVal;
 
@@ -167,8 +169,10 @@ namespace Sage.UI.AppShell
         protected override void LoadIcon()
         {
             System.Reflection.Assembly executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-            _creatorIcon = new System.Drawing.Icon(executingAssembly.GetManifestResourceStream(
-                "Sage.UI.AppShell.Res.WebLink.ico"));
+            using (Stream icon = executingAssembly.GetManifestResourceStream("Sage.UI.AppShell.Res.WebLink.ico"))
+            {
+                _creatorIcon = new System.Drawing.Icon(icon);
+            }
         }
 
     }
@@ -230,20 +234,22 @@ namespace Sage.UI.AppShell
         public override ITask SelectTask(IntPtr parentWindowHandle)
         {
             ITask retVal = null;
-            OpenFileDialog openFileDialog = new OpenFileDialog();
-            openFileDialog.Title = "Select Web Page";
-            openFileDialog.DereferenceLinks = false;
-            openFileDialog.Filter = "Web Page (*.htm) (*.html) |*.htm; *.html";
-            HostedAppSettings settings = new HostedAppSettings(_appshell);
-            openFileDialog.InitialDirectory =
-                (_defaultFolder != null && _defaultFolder != string.Empty) ? _defaultFolder : settings.LastExternalFileLocation;
-
-            Win32Window parent = new Win32Window((int)parentWindowHandle);
-            if (openFileDialog.ShowDialog(parent) == DialogResult.OK)
+            using (OpenFileDialog openFileDialog = new OpenFileDialog())
             {
-                WebLinkTask task = new WebLinkTask();
-                task.Initialize(_appshell, openFileDialog.FileName);
-                retVal = new TaskReference(task);
+                openFileDialog.Title = "Select Web Page";
+                openFileDialog.DereferenceLinks = false;
+                openFileDialog.Filter = "Web Page (*.htm) (*.html) |*.htm; *.html";
+                HostedAppSettings settings = new HostedAppSettings(_appshell);
+                openFileDialog.InitialDirectory =
+                    (_defaultFolder != null && _defaultFolder != string.Empty) ? _defaultFolder : settings.LastExternalFileLocation;
+
+                Win32Window parent = new Win32Window((int)parentWindowHandle);
+                if (openFileDialog.ShowDialog(parent) == DialogResult.OK)
+                {
+                    WebLinkTask task = new WebLinkTask();
+                    task.Initialize(_appshell, openFileDialog.FileName);
+                    retVal = new TaskReference(task);
+                }
             }
             return retVal;
 
@@ -275,8 +281,10 @@ namespace Sage.UI.AppShell
         protected override void LoadIcon()
         {
             System.Reflection.Assembly executingAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-            _creatorIcon = new System.Drawing.Icon(executingAssembly.GetManifestResourceStream(
-                "Sage.UI.AppShell.Res.WebLink.ico"));
+            using (Stream icon = executingAssembly.GetManifestResourceStream("Sage.UI.AppShell.Res.WebLink.ico"))
+            {
+                _creatorIcon = new System.Drawing.Icon(icon);
+            }
         }
     }
 }

@@ -31,6 +31,11 @@ namespace Sage.UI.AppShell
 		/// </summary>
 		private readonly int INPUT_IDLE_DURATION = 3000;
 
+		/// <summary>
+		/// The error of a start that the user cancelled.
+		/// </summary>
+		private const int ERROR_CANCELLED = 1223;
+
 		private string _process = null;
 		private string _arguments = null;
 		private string _workingDirectory = null;
@@ -331,9 +336,15 @@ namespace Sage.UI.AppShell
 					AfterTaskProcessStarted(taskProcess);
 
                 }
-                catch (System.ComponentModel.Win32Exception)
+                catch (System.ComponentModel.Win32Exception ex)
 				{
-                    //user hit cancel in open with dialog
+                    //user hit cancel in open with dialog; any other failure is shown
+					if (ex.NativeErrorCode != ERROR_CANCELLED)
+					{
+						MessageBox.Show(ex.Message, ShortName,
+							System.Windows.Forms.MessageBoxButtons.OK, 
+							System.Windows.Forms.MessageBoxIcon.Error);
+					}
                 }
                 finally
                 {
@@ -464,7 +475,7 @@ namespace Sage.UI.AppShell
 				if (fileExt != ".EXE" && fileExt != ".LNK")
 				{
 					string dir = string.Empty;
-					StringBuilder strExe = new StringBuilder(255);
+					StringBuilder strExe = new StringBuilder(260); // MAX_PATH, as FindExecutable needs
 					int exec = FindExecutable( fileAndPath, dir, strExe);
 
 					// RETURN: success code greater than 32 on success, or an error value if failed 

@@ -766,7 +766,7 @@ namespace Sage.UI.AppShell
 		private bool IsCodeBaseRequired()
 		{
 			string derivedCodebase = Path.GetDirectoryName ( this.GetType().Assembly.Location);
-			string exeCodebase = Path.GetDirectoryName ( Assembly.GetExecutingAssembly().Location);
+			string exeCodebase = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
 		
 			return !(String.Compare(derivedCodebase, exeCodebase, true) == 0 );
 		}

@@ -80,27 +80,29 @@ namespace Sage.UI.AppShell
 		{
 			ITask retVal = null;
 			
-			OpenFileDialog dialog = new OpenFileDialog();
-            dialog.Title = "Select file or Application";
-			dialog.DereferenceLinks = false;
-			dialog.Filter = "All files (*.*)|*.*|Applications(*.exe)|*.exe";
-
-			HostedAppSettings settings = new HostedAppSettings(_appshell);
-
-			dialog.InitialDirectory = (_defaultFolder != null && _defaultFolder != string.Empty)?_defaultFolder:settings.LastExternalFileLocation;
-
-			Win32Window window = new Win32Window((int)parentWindowHandle);
-
-			DialogResult result = dialog.ShowDialog(window);
-
-			if(result == DialogResult.OK )
+			using (OpenFileDialog dialog = new OpenFileDialog())
 			{
-				//Save the settings to the user.config
-				settings.LastExternalFileLocation = Path.GetDirectoryName(dialog.FileName);
+				dialog.Title = "Select file or Application";
+				dialog.DereferenceLinks = false;
+				dialog.Filter = "All files (*.*)|*.*|Applications(*.exe)|*.exe";
+
+				HostedAppSettings settings = new HostedAppSettings(_appshell);
+
+				dialog.InitialDirectory = (_defaultFolder != null && _defaultFolder != string.Empty)?_defaultFolder:settings.LastExternalFileLocation;
+
+				Win32Window window = new Win32Window((int)parentWindowHandle);
+
+				DialogResult result = dialog.ShowDialog(window);
+
+				if(result == DialogResult.OK )
+				{
+					//Save the settings to the user.config
+					settings.LastExternalFileLocation = Path.GetDirectoryName(dialog.FileName);
 				
-				ITaskFactory factory = new FileExtensionTaskFactory();
-				factory.Initialize(this._appshell);
-				retVal = factory.CreateTaskReference(dialog.FileName);
+					ITaskFactory factory = new FileExtensionTaskFactory();
+					factory.Initialize(this._appshell);
+					retVal = factory.CreateTaskReference(dialog.FileName);
+				}
 			}
 			return retVal;
 		}

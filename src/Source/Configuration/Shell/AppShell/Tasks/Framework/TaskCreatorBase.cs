@@ -81,7 +81,10 @@ namespace Sage.UI.AppShell
 		protected virtual void LoadIcon()
 		{
 			Assembly myself = Assembly.GetExecutingAssembly();
-			_creatorIcon = new Icon( myself.GetManifestResourceStream("Sage.UI.AppShell.Res.Application.ico"));
+			using (System.IO.Stream icon = myself.GetManifestResourceStream("Sage.UI.AppShell.Res.Application.ico"))
+			{
+				_creatorIcon = new Icon( icon );
+			}
 		}
 		#endregion
 
