@@ -56,14 +56,14 @@ namespace Sage.UI.AppShell
         /// </summary>
         protected virtual string ResolveDocument()
         {
-            string _resolvedDocument = _document;
+            string resolvedDocument = _document;
 
-            if (_resolvedDocument != null && _resolvedDocument.Length > 0)
+            if (resolvedDocument != null && resolvedDocument.Length > 0)
             {
-                _resolvedDocument = PathRegistrar.ResolveUrl(_resolvedDocument);
+                resolvedDocument = PathRegistrar.ResolveUrl(resolvedDocument);
             }
 
-            return _resolvedDocument;
+            return resolvedDocument;
         }
 
         /// <summary>

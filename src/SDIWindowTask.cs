@@ -255,10 +255,10 @@ namespace Sage.UI.AppShell
 		/// </returns>
 		protected XmlAttribute GetWindowActivationTypeAttribute(XmlDocument taskDocument)
 		{
-			XmlAttribute windowOpenMeTypeAttr = taskDocument.CreateAttribute(ACTIVATION_TYPE_ATTRIBUTE);
-			windowOpenMeTypeAttr.Value = _windowActivationType.ToString();
+			XmlAttribute windowActivationTypeAttr = taskDocument.CreateAttribute(ACTIVATION_TYPE_ATTRIBUTE);
+			windowActivationTypeAttr.Value = _windowActivationType.ToString();
 			
-			return windowOpenMeTypeAttr;
+			return windowActivationTypeAttr;
 		}
 
 		/// <summary>
@@ -272,10 +272,10 @@ namespace Sage.UI.AppShell
 		/// </returns>
 		protected XmlAttribute GetWindowProgIDAttribute(XmlDocument taskDocument)
 		{
-			XmlAttribute windowOpenMeProgIDAttr = taskDocument.CreateAttribute(PROGID_ATTRIBUTE);
-			windowOpenMeProgIDAttr.Value = _contentWindowProgID;
+			XmlAttribute windowProgIDAttr = taskDocument.CreateAttribute(PROGID_ATTRIBUTE);
+			windowProgIDAttr.Value = _contentWindowProgID;
 			
-			return windowOpenMeProgIDAttr;
+			return windowProgIDAttr;
 		}
 
 		/// <summary>
@@ -289,10 +289,10 @@ namespace Sage.UI.AppShell
 		/// </returns>
 		protected XmlAttribute GetWindowTypeAttribute(XmlDocument taskDocument)
 		{
-			XmlAttribute windowOpenMeTypeAttr = taskDocument.CreateAttribute(TYPE_ATTRIBUTE);
-			windowOpenMeTypeAttr.Value = _contentWindowType;
+			XmlAttribute windowTypeAttr = taskDocument.CreateAttribute(TYPE_ATTRIBUTE);
+			windowTypeAttr.Value = _contentWindowType;
 			
-			return windowOpenMeTypeAttr;
+			return windowTypeAttr;
 		}
 
 		/// <summary>
@@ -306,10 +306,10 @@ namespace Sage.UI.AppShell
 		/// </returns>
 		protected XmlAttribute GetWindowAssemblyAttribute(XmlDocument taskDocument)
 		{
-			XmlAttribute windowOpenMeAssemblyAttr = taskDocument.CreateAttribute(ASSEMBLY_ATTRIBUTE);
-			windowOpenMeAssemblyAttr.Value = _contentWindowAssembly;
+			XmlAttribute windowAssemblyAttr = taskDocument.CreateAttribute(ASSEMBLY_ATTRIBUTE);
+			windowAssemblyAttr.Value = _contentWindowAssembly;
 			
-			return windowOpenMeAssemblyAttr;
+			return windowAssemblyAttr;
 		}
 		
 		/// <summary>
@@ -323,10 +323,10 @@ namespace Sage.UI.AppShell
 		/// </returns>
 		protected XmlAttribute GetWindowCodebaseAttribute(XmlDocument taskDocument)
 		{
-			XmlAttribute windowOpenMeCodebaseAttribute = taskDocument.CreateAttribute(CODEBASE_ATTRIBUTE);
-			windowOpenMeCodebaseAttribute.Value = _contentWindowCodeBase;
+			XmlAttribute windowCodebaseAttribute = taskDocument.CreateAttribute(CODEBASE_ATTRIBUTE);
+			windowCodebaseAttribute.Value = _contentWindowCodeBase;
 			
-			return windowOpenMeCodebaseAttribute;
+			return windowCodebaseAttribute;
 		}
 
 		#region Protected Members

@@ -80,8 +80,8 @@ namespace Sage.UI.AppShell
 
 		protected virtual void LoadIcon()
 		{
-			Assembly myself = Assembly.GetExecutingAssembly();
-			using (System.IO.Stream icon = myself.GetManifestResourceStream("Sage.UI.AppShell.Res.Application.ico"))
+			Assembly executingAssembly = Assembly.GetExecutingAssembly();
+			using (System.IO.Stream icon = executingAssembly.GetManifestResourceStream("Sage.UI.AppShell.Res.Application.ico"))
 			{
 				_creatorIcon = new Icon( icon );
 			}

@@ -43,8 +43,8 @@ namespace Sage.UI.AppShell
         /// <returns>A task reference to the created ITask instance</returns>
         public virtual ITask CreateTaskReference(string fileNameAndPath)
         {
-            ITask tReference = this.CreateTask(fileNameAndPath);
-            ITask taskWrap = this.CreateReferenceWrapper(fileNameAndPath, tReference);
+            ITask task = this.CreateTask(fileNameAndPath);
+            ITask taskWrap = this.CreateReferenceWrapper(fileNameAndPath, task);
 
             return taskWrap;
         }
@@ -60,12 +60,12 @@ namespace Sage.UI.AppShell
 
     /// <summary>
     /// The default task factory to reference for creating tasks.  This factory defers task
-    /// creation based on file extenstion to other task factory instances (via the Factory.config file).
+    /// creation based on file extenstion to other task factory instances (via the TaskFactory.xml file).
     /// </summary>
     public class FileExtensionTaskFactory : TaskFactoryBase
     {
-        private string TASK_FACTORY = null;
-        private TypeFactory _typeInstance = null;
+        private string _taskFactoryFile = null;
+        private TypeFactory _typeFactory = null;
 
         private ITaskFactory MakeFactory(string fileNameAndPath)
         {
@@ -73,7 +73,7 @@ namespace Sage.UI.AppShell
             string extension = Path.GetExtension(fileNameAndPath).ToLower();
             try
             {
-                taskFactory = (ITaskFactory)_typeInstance.GetLocalObject(extension);
+                taskFactory = (ITaskFactory)_typeFactory.GetLocalObject(extension);
             }
             catch (Exception)
             {
@@ -98,9 +98,9 @@ namespace Sage.UI.AppShell
         public override void Initialize(IAppShell appshell)
         {
             _appshell = appshell;
-            TASK_FACTORY = string.Format("{0}\\Application Shell\\Task Factories\\TaskFactory.xml",
+            _taskFactoryFile = string.Format("{0}\\Application Shell\\Task Factories\\TaskFactory.xml",
                 PathRegistrar.ResolveUrl((string)_appshell.ApplicationInfo.GetPropertyValue("BaseSharedConfigPath")));
-            _typeInstance = new TypeFactory(new TypeReader(new XPathDocument(TASK_FACTORY).CreateNavigator()));
+            _typeFactory = new TypeFactory(new TypeReader(new XPathDocument(_taskFactoryFile).CreateNavigator()));
         }
 
         public override ITask CreateTask(string fileNameAndPath)
@@ -206,8 +206,8 @@ namespace Sage.UI.AppShell
 
         public override ITask CreateTaskReference(string linkFile)
         {
-            ITask tTaskRef = this.CreateTask(linkFile);
-            return base.CreateReferenceWrapper(linkFile, tTaskRef);
+            ITask task = this.CreateTask(linkFile);
+            return base.CreateReferenceWrapper(linkFile, task);
         }
     }
 }

@@ -29,10 +29,10 @@ namespace Sage.UI.AppShell
 		/// <param name="task">A task</param>
 		public void ApplyPolicies(ITask task)
 		{
-            IEnumerator tPolicies = _policies.GetEnumerator();
-            while (tPolicies.MoveNext())
+            IEnumerator policies = _policies.GetEnumerator();
+            while (policies.MoveNext())
             {
-                ((ITaskPolicy)tPolicies.Current).Apply(task);
+                ((ITaskPolicy)policies.Current).Apply(task);
             }
 		}
 

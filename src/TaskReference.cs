@@ -533,11 +533,11 @@ namespace Sage.UI.AppShell
         {
             ValidateInitialization();
 
-            XmlDocument xmlTaskDefinitionNode = new XmlDocument();
-            xmlTaskDefinitionNode.XmlResolver = null;
-            xmlTaskDefinitionNode.LoadXml(XmlTaskDefinition);
+            XmlDocument xmlTaskDefinitionDocument = new XmlDocument();
+            xmlTaskDefinitionDocument.XmlResolver = null;
+            xmlTaskDefinitionDocument.LoadXml(XmlTaskDefinition);
 
-            XmlNode taskDefinitionNode = xmlTaskDefinitionNode.DocumentElement;
+            XmlNode taskDefinitionNode = xmlTaskDefinitionDocument.DocumentElement;
             XmlNode taskInfoNode = taskDefinitionNode.SelectSingleNode("child::TaskInfo");
 
             String taskId = this.GetTaskId(taskInfoNode);
