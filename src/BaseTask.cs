@@ -444,7 +444,7 @@ namespace Sage.UI.AppShell
 			//	The copy keeps its own state, policies, properties and listeners
 			copy._realTaskStateManager = StateManager.Copy();
 			copy._policies = _policies.Copy();
-			copy._propertyInfo = new Sage.Reflection.PropertyResolver((object)copy);
+			copy._propertyInfo = new Sage.Reflection.PropertyResolver(copy);
 			copy.VisibleChanged = null;
 			copy.EnabledChanged = null;
 
@@ -1254,7 +1254,7 @@ namespace Sage.UI.AppShell
 		/// </summary>
 		public BaseTask()
 		{
-			_propertyInfo = new Sage.Reflection.PropertyResolver((object)this);
+			_propertyInfo = new Sage.Reflection.PropertyResolver(this);
 		}
 		#endregion
 	}

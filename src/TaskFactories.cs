@@ -51,8 +51,8 @@ namespace Sage.UI.AppShell
 
         protected ITask CreateReferenceWrapper(string fileNameAndPath, ITask task)
         {
-            ITask taskWrap = new TaskReference(task);
-            ((ITaskReference)taskWrap).Name = Path.GetFileNameWithoutExtension(fileNameAndPath);
+            TaskReference taskWrap = new TaskReference(task);
+            taskWrap.Name = Path.GetFileNameWithoutExtension(fileNameAndPath);
 
             return taskWrap;
         }
@@ -105,11 +105,8 @@ namespace Sage.UI.AppShell
 
         public override ITask CreateTask(string fileNameAndPath)
         {
-            ITask task = null;
-
-            ITaskFactory taskFactory = null;
-            taskFactory = this.MakeFactory(fileNameAndPath);
-            task = taskFactory.CreateTask(fileNameAndPath);
+            ITaskFactory taskFactory = this.MakeFactory(fileNameAndPath);
+            ITask task = taskFactory.CreateTask(fileNameAndPath);
             return task;
         }
 
@@ -148,8 +145,8 @@ namespace Sage.UI.AppShell
 
         public override ITask CreateTaskReference(string fileNameAndPath)
         {
-            ITask task = new TaskReference(this.CreateTask(fileNameAndPath));
-            ((ITaskReference)task).Name = Path.GetFileName(fileNameAndPath);
+            TaskReference task = new TaskReference(this.CreateTask(fileNameAndPath));
+            task.Name = Path.GetFileName(fileNameAndPath);
             return task;
         }
     }

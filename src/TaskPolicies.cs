@@ -20,7 +20,7 @@ namespace Sage.UI.AppShell
 		/// <param name="policy">A policy for a task</param>
 		public void AppendPolicy(ITaskPolicy policy)
 		{
-			(_policies as IList).Add(policy);
+			_policies.Add(policy);
 		}
 
 		/// <summary>

@@ -665,7 +665,7 @@ namespace Sage.UI.AppShell
 
         private ITask CreateNewTask(XmlNode taskNode, XmlNode taskInfo)
         {
-            ITask reference = new TaskReference((ITask)TypeFactory.CreateObject(taskNode));
+            TaskReference reference = new TaskReference((ITask)TypeFactory.CreateObject(taskNode));
 
             // Initialize the task.  If we have XML initialize the task using the XML.  If we
             // don't, default to initializing with a null task info element.
@@ -681,7 +681,7 @@ namespace Sage.UI.AppShell
             // Store the task so we don't create it again
             lock (_activeTasks)
             {
-                _activeTasks[((ITaskReference)reference).ReferencedTask.ID] = ((ITaskReference)reference).ReferencedTask;
+                _activeTasks[reference.ReferencedTask.ID] = reference.ReferencedTask;
             }
 
             return reference;

@@ -80,7 +80,7 @@ namespace Sage.UI.AppShell
                 foreach (DictionaryEntry entry in _StateVotes)
                 {
                     TaskStateInfo state_info = (TaskStateInfo)entry.Value;
-                    if ((state_info.Reason != null))
+                    if (state_info.Reason != null)
                     {
                         if ((state_info.State & TaskStateManager.ENABLED_STATE) == 0 ||
                             (state_info.State & TaskStateManager.VISIBLE_STATE) == 0)
@@ -89,7 +89,7 @@ namespace Sage.UI.AppShell
                         }
                     }
                 }
-                return (IList)disabledReasons;
+                return disabledReasons;
             }
         }
 	}
