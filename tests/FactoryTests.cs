@@ -10,14 +10,14 @@ using Xunit;
 namespace Sage.UI.AppShell.Tests
 {
 	/// <summary>
-	/// Jobs 13 to 17: tasks from files by extension and the creators that let the user add tasks.
+	/// Tasks from files by extension and the creators that let the user add tasks.
 	/// </summary>
 	public class FactoryTests
 	{
 		private readonly TestAppShell _host = new TestAppShell();
 
 		[Fact]
-		public void Job13_CreatesTasksFromFilesByExtension()
+		public void CreatesTasksFromFilesByExtension()
 		{
 			string url = _host.WriteFile("Sage.url", "[InternetShortcut]\nURL=http://www.example.com/\n");
 			string page = _host.WriteFile("index.html", "<html></html>");
@@ -43,7 +43,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job13_UrlFileWithoutUrlLineMakesNoTask()
+		public void UrlFileWithoutUrlLineMakesNoTask()
 		{
 			string url = _host.WriteFile("Empty.url", "[InternetShortcut]\nIconIndex=0\n");
 			FileExtensionTaskFactory factory = new FileExtensionTaskFactory();
@@ -53,7 +53,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job14_UserPicksAFileAndItsFolderIsRemembered()
+		public void UserPicksAFileAndItsFolderIsRemembered()
 		{
 			string notes = _host.WriteFile("notes.sh", "echo");
 			ExternalFileTaskCreator creator = new ExternalFileTaskCreator();
@@ -71,7 +71,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job15_UserTypesAWebLinkInTheThemedDialog()
+		public void UserTypesAWebLinkInTheThemedDialog()
 		{
 			_host.HostTheme = new Theme();
 			WebLinkTaskCreator creator = new WebLinkTaskCreator();
@@ -96,7 +96,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job16_UserPicksALocalWebPage()
+		public void UserPicksALocalWebPage()
 		{
 			string page = _host.WriteFile("index.htm", "<html></html>");
 			WebPageUserSelectTaskFactory creator = new WebPageUserSelectTaskFactory();
@@ -107,7 +107,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job17_EachCreatorKnowsItsTasks()
+		public void EachCreatorKnowsItsTasks()
 		{
 			WebLinkTask link = new WebLinkTask();
 			link.Initialize(_host, "https://www.example.com/");

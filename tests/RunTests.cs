@@ -7,7 +7,7 @@ using Xunit;
 namespace Sage.UI.AppShell.Tests
 {
 	/// <summary>
-	/// Jobs 8 to 12: running external files, shortcuts, help files and content windows.
+	/// Running external files, shortcuts, help files and content windows.
 	/// </summary>
 	public class RunTests : IDisposable
 	{
@@ -19,7 +19,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job8_RunsExternalFileWithArgumentsInTheDataFolder()
+		public void RunsExternalFileWithArgumentsInTheDataFolder()
 		{
 			Helpers.WriteScript(_host, "run.sh");
 			string dataFolder = Directory.CreateDirectory(Path.Combine(_host.Folder, "Company")).FullName;
@@ -35,7 +35,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job8_InitializedFromAProcessNamesItselfAfterTheFile()
+		public void InitializedFromAProcessNamesItselfAfterTheFile()
 		{
 			Helpers.WriteScript(_host, "run.sh");
 			ExternalTask task = new ExternalTask();
@@ -49,7 +49,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job8_DisabledWhenTheFileIsMissingOrGoneAtRunTime()
+		public void DisabledWhenTheFileIsMissingOrGoneAtRunTime()
 		{
 			ExternalTask missing = new ExternalTask();
 			missing.Initialize(_host, "tsPath://Data/missing.txt", null);
@@ -68,7 +68,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job8_DocumentNeedsAnAssociatedProgram()
+		public void DocumentNeedsAnAssociatedProgram()
 		{
 			_host.WriteFile("notes.txt", "notes");
 			Environment.SetEnvironmentVariable("MAILCAPS", _host.WriteFile("mailcap", "text/*; cat %s; copiousoutput\n"));
@@ -94,7 +94,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job9_RunsTheTargetOfAShortcut()
+		public void RunsTheTargetOfAShortcut()
 		{
 			string script = Helpers.WriteScript(_host, "run.sh");
 			string work = Directory.CreateDirectory(Path.Combine(_host.Folder, "work")).FullName;
@@ -107,7 +107,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job10_OpensTheHelpFileThroughTheHost()
+		public void OpensTheHelpFileThroughTheHost()
 		{
 			string help = _host.WriteFile("payroll.chm", "help");
 			ITaskReference task = Helpers.Create(_host, Helpers.TaskXml("HelpFileTask", "ShortName=\"Help\" LongName=\"Help\" HelpFile=\"tsPath://Data/payroll.chm\""));
@@ -123,7 +123,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job11_ShowsTheContentWindowThatTheXmlNames()
+		public void ShowsTheContentWindowThatTheXmlNames()
 		{
 			string window = "ActivationType=\"SeparateAssembly\" Assembly=\"tsShellTasks.Tests\" Type=\"Sage.UI.AppShell.Tests.TestContentWindow\"";
 			ITaskReference task = Helpers.Create(_host, Helpers.TaskXml("SDIWindowTask", "ShortName=\"Window\" LongName=\"Window\" " + window));
@@ -139,7 +139,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job12_ShowsAWebAddressInABrowserWindowFromUrlAndFromItsXml()
+		public void ShowsAWebAddressInABrowserWindowFromUrlAndFromItsXml()
 		{
 			WebLinkTask link = new WebLinkTask();
 			link.Initialize(_host, "http://www.example.com/payroll.html");

@@ -10,14 +10,14 @@ using Xunit;
 namespace Sage.UI.AppShell.Tests
 {
 	/// <summary>
-	/// Jobs 1 to 7 and 18 to 21: tasks from XML, back to XML, state, policies, names and properties.
+	/// Tasks from XML, back to XML, state, policies, names and properties.
 	/// </summary>
 	public class TaskTests
 	{
 		private readonly TestAppShell _host = new TestAppShell();
 
 		[Fact]
-		public void Job1_CreatesTaskFromXmlAndReusesTheActiveOne()
+		public void CreatesTaskFromXmlAndReusesTheActiveOne()
 		{
 			string xml = Helpers.TaskXml("DisabledTask", "ShortName=\"Payroll\" LongName=\"Run payroll\"");
 			ITaskReference first = Helpers.Create(_host, xml);
@@ -41,7 +41,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job1_RejectsDefinitionsWithoutIdOrNameOrFactoryWithoutAppShell()
+		public void RejectsDefinitionsWithoutIdOrNameOrFactoryWithoutAppShell()
 		{
 			Assert.Throws<InvalidOperationException>(() => new TaskReferenceFactory().CreateTask(Helpers.TaskXml("DisabledTask", "ShortName=\"A\" LongName=\"A\"")));
 			string noId = "<Task Assembly=\"tsShellTasks\" Type=\"Sage.UI.AppShell.DisabledTask\"><TaskInfo ShortName=\"A\" LongName=\"A\" /></Task>";
@@ -55,7 +55,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job2_WritesXmlThatCreatesTheTaskAgain()
+		public void WritesXmlThatCreatesTheTaskAgain()
 		{
 			Helpers.WriteScript(_host, "run.sh");
 			WriteIcon(Path.Combine(_host.Folder, "run.ico"));
@@ -86,7 +86,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job3_CloneIsACopyWithANewId()
+		public void CloneIsACopyWithANewId()
 		{
 			ITaskReference task = Helpers.Create(_host, Helpers.TaskXml("DisabledTask", "ShortName=\"Payroll\" LongName=\"Run payroll\""));
 			Assert.True(task.Enabled);
@@ -108,7 +108,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job4_SeveralChangersDisableAndHideWithReasons()
+		public void SeveralChangersDisableAndHideWithReasons()
 		{
 			ITaskReference task = Helpers.Create(_host, Helpers.TaskXml("DisabledTask", "ShortName=\"A\" LongName=\"A\""));
 			BaseTask inner = (BaseTask)task.ReferencedTask;
@@ -151,7 +151,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job5_PoliciesAreCreatedInitializedAppliedAndWrittenBack()
+		public void PoliciesAreCreatedInitializedAppliedAndWrittenBack()
 		{
 			Helpers.WriteScript(_host, "run.sh");
 			string policy = "<TaskPolicy ActivationType=\"ActiveX\" Assembly=\"tsShellTasks.Tests\" Type=\"Sage.UI.AppShell.Tests.TestPolicy\" Action=\"Disable\"{0}</TaskPolicy>";
@@ -172,7 +172,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job6_ResponderOnTheMessageBoardRenamesTasks()
+		public void ResponderOnTheMessageBoardRenamesTasks()
 		{
 			ITaskReference task = Helpers.Create(_host, Helpers.TaskXml("DisabledTask", "ShortName=\"Payroll\" LongName=\"Run payroll\""));
 			_host.LocalMessageBoard.Subscribe("GET_CUSTOM_TASKITEM_NAME", delegate(object name)
@@ -191,7 +191,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job7_NamedPropertiesOfATask()
+		public void NamedPropertiesOfATask()
 		{
 			BaseTask task = (BaseTask)Helpers.Create(_host, Helpers.TaskXml("DisabledTask", "ShortName=\"Payroll\" LongName=\"Run payroll\"")).ReferencedTask;
 			Assert.Equal("Payroll", task.GetPropertyValue("ShortName"));
@@ -213,7 +213,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job18_DisabledTaskTellsTheUser()
+		public void DisabledTaskTellsTheUser()
 		{
 			ITaskReference task = Helpers.Create(_host, Helpers.TaskXml("DisabledTask", "ShortName=\"Payroll\" LongName=\"Run payroll\""));
 			string shown = Helpers.Answer(() => { task.Execute(); return (string)null; }, delegate(Form box)
@@ -226,7 +226,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job19_TaskCategoryFromTaskBarXml()
+		public void TaskCategoryFromTaskBarXml()
 		{
 			XmlDocument bar = new XmlDocument();
 			bar.LoadXml("<TaskBar><Category Name=\"Reports\" Path=\"tsPath://Data/Reports\" Visible=\"true\" /><Category Name=\"Hidden\" />"
@@ -244,7 +244,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job20_DragContainerCarriesTheTaskBehindReferences()
+		public void DragContainerCarriesTheTaskBehindReferences()
 		{
 			ITaskReference task = Helpers.Create(_host, Helpers.TaskXml("DisabledTask", "ShortName=\"A\" LongName=\"A\""));
 			task.Name = "Mine";
@@ -254,7 +254,7 @@ namespace Sage.UI.AppShell.Tests
 		}
 
 		[Fact]
-		public void Job21_HostedAppSettingsRememberFoldersForTheUser()
+		public void HostedAppSettingsRememberFoldersForTheUser()
 		{
 			Assert.Equal(string.Empty, new HostedAppSettings(_host).LastExternalFileLocation);
 			HostedAppSettings settings = new HostedAppSettings(_host);
